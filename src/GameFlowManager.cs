@@ -514,6 +514,7 @@ public class GameFlowManager : MonoBehaviour
 
 		if (giftType == GiftType.SpecifiedCoins) {
 			giftState.UnlockCoinAmount();
+			giftState.SetCoins (coinAmount);
 			giftState.SetCoinPresent ();
 		}
 

@@ -17,6 +17,7 @@ public class GameSceneFlowControl : MonoBehaviour
 		yield return new WaitForSeconds (delay);
 		
 		UIManager.Instance.Open ("LandingState");	
+		GameFlowManager.Instance.hasInitialisedLanding = true;
 	}
 
 }
