@@ -167,6 +167,8 @@ public class GameplayTests
 		Assert.True (fifth.startTiles [0].transform.position.y < -1);
 		Play.Wait (2.5f);
 		Assert.True (run.CheckGameOver ());
+		Play.Wait (5);
+		Assert.NotSame (run, Grid);
 	}
 
 	[Fact]
@@ -176,7 +178,7 @@ public class GameplayTests
 		GameStart.Play ();
 		Play.Wait (1.6f);
 		Assert.Equal (Play.NextMove (), Grid.gameUI.swipeHint);
-		Play.Move (Play.NextMove ());
+		Play.ToEntry ();
 		Assert.Equal (4, Grid.gameUI.swipeHint);
 		Play.Wait (1.6f);
 		Assert.Equal (Play.NextMove (), Grid.gameUI.swipeHint);
