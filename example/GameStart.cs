@@ -139,7 +139,8 @@ public static class GameStart
 	}
 
 	/// <summary>
-	/// Runs a typed command, then half a second of frames; a run that ends is played on to the next landing.
+	/// Runs a typed command, then half a second of frames; a run that ends is played on to the next landing, showing
+	/// its last frame.
 	/// </summary>
 	public static string Command(string command)
 	{
@@ -175,6 +176,7 @@ public static class GameStart
 		if (!run.CheckGameOver ())
 			return view;
 		while (GridLoader.Instance == run) {
+			view = View ();
 			Engine.Step (0.05f);
 		}
 		Engine.Step (0.05f, 30);
