@@ -201,7 +201,7 @@ public static class GameStart
 		text.AppendLine ("Open: " + string.Join (", ", open));
 		GiftOpenState gift = UIManager.Instance.states [1].StateObject.GetComponent<GiftOpenState> ();
 		if (gift.gameObject.activeSelf)
-			text.AppendLine ("Gift: " + gift.present + ", " + gift.giftName + (gift.coins > 0 ? " " + gift.coins + " coins" : ""));
+			text.AppendLine ("Gift: " + gift.present + ", " + gift.giftName + (gift.coinAmountShown ? " " + gift.coins + " coins" : ""));
 		GridLoader grid = GridLoader.Instance;
 		text.AppendLine ("Score " + grid.gameUI.score + "   Coins " + UserAssistant.LocalUser.currency + "   Best " + UserAssistant.LocalUser.highScore
 			+ (grid.gameUI.swipeHint < 3 ? "   Swipe " + Hints [grid.gameUI.swipeHint] : "")

@@ -10,6 +10,7 @@ public class GiftOpenState : MonoBehaviour
 	public Character giftCharacter;
 	public string present;
 	public int coins;
+	public bool coinAmountShown;
 
 	void OnEnable()
 	{
@@ -18,6 +19,7 @@ public class GiftOpenState : MonoBehaviour
 		giftCharacter = null;
 		present = "";
 		coins = 0;
+		coinAmountShown = false;
 	}
 
 	public void UnlockCharacterById(int id)
@@ -57,7 +59,7 @@ public class GiftOpenState : MonoBehaviour
 
 	public void UnlockCoinAmount()
 	{
-		giftName = "COINS!";
+		coinAmountShown = true;
 	}
 
 	/// <summary>
