@@ -7,7 +7,7 @@ using UnityEngine;
 
 public static class GameStart
 {
-	public static readonly string[] Popups = {
+	static readonly string[] Popups = {
 		"TutorialPopUpState", "FreeGiftPopUpState", "CoinsUntilUnlockState", "MMRCrossPromoPopUpState",
 		"ForestHomeCrossPromoPopUpState", "WRTCrossPromoPopUpState", "HammerTimeCrossPromoPopUpState",
 		"QuestCollectPopUpState", "EarnCoinsPopUpState", "RateGamePopUp", "TimedGiftPopUpState",
