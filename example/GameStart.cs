@@ -13,6 +13,7 @@ public static class GameStart
 		"QuestCollectPopUpState", "EarnCoinsPopUpState", "RateGamePopUp", "TimedGiftPopUpState",
 		"LoanCharacterPopUpState", "QuestProgressState", "LinkToGameServicesPopUp"
 	};
+	const string Usage = "Commands: left, right, forward, play, pause, resume, wait, quit";
 	static readonly string[] Hints = { "right", "left", "forward", "", "" };
 
 	static GameObject partA, partB;
@@ -168,7 +169,7 @@ public static class GameStart
 		case "wait":
 			break;
 		default:
-			return "Commands: left, right, forward, play, pause, resume, wait, quit";
+			return Usage;
 		}
 		Engine.Step (0.05f, 10);
 		string view = View ();
@@ -248,7 +249,7 @@ public static class GameStart
 	{
 		Launch ();
 		Engine.Step (0.05f, 30);
-		Console.WriteLine ("Commands: left, right, forward, play, pause, resume, wait, quit");
+		Console.WriteLine (Usage);
 		Console.WriteLine (View ());
 		string line;
 		while ((line = Console.ReadLine ()) != null && line.Trim () != "quit") {
