@@ -714,7 +714,8 @@ public class GridLoader : MonoBehaviour
 
         if (gameOver)
         {
-            BitAnalytics.Analytics.Event("Game Over : Wrong Path", _score);
+            if (!overEdge)
+                BitAnalytics.Analytics.Event("Game Over : Wrong Path", _score);
             _gameOver = true;
             characterControl.SetInput(false);
             characterControl.TankCubeAndPillar(true);
@@ -892,6 +893,15 @@ public class GridLoader : MonoBehaviour
     /// </summary>
     private IEnumerator AutoCompleteChunk()
     {
+        // From another column of the home row, first step across to the entry tile's column.
+        while (currentTilePosition.y < _runningSolution[0].y && currentTilePosition.x != _runningSolution[0].x)
+        {
+            characterControl.ProcessJump();
+            yield return new WaitForSeconds(0.125f);
+            characterControl.PressMoveCube(ComparePoints(currentTilePosition, new Vector2(_runningSolution[0].x, currentTilePosition.y)));
+            yield return new WaitForSeconds(0.05f);
+        }
+
         int completeCount = _runningSolution.Count;
         for (int i = 0; i < completeCount; i++)
         {

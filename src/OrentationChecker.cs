@@ -20,7 +20,7 @@ public class OrentationChecker : MonoBehaviour
 		} else {
 			currentRot = 1;
 		}
-		ChangeOrientation ();
+		ChangeOrientation (currentRot);
 	}
 	
 	// Update is called once per frame

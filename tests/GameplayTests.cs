@@ -202,6 +202,18 @@ public class GameplayTests
 		Assert.True (Grid.onHomeBase);
 		Assert.Equal (routeLength, Grid.GetScore ());
 		Assert.Contains ("(1/3)", Play.Quest ());
+
+		// A booster used from another column of the home row first steps across to the entry tile's column.
+		GridLoader.GridChunk second = Play.CurrentChunk ();
+		int secondLength = second.solutionPath.Count;
+		second.firstTile.lightning.SetActive (false);
+		if (Grid.currentTilePosition.x == second.firstTile.TilePosition.x)
+			Play.Move (Grid.currentTilePosition.x > 0 ? 1 : 0);
+		Grid.AutoCompletePoints ();
+		Play.Wait (5);
+		Assert.False (Grid.CheckGameOver ());
+		Assert.Same (Grid.GridChunks [2], Play.CurrentChunk ());
+		Assert.Equal (routeLength + secondLength, Grid.GetScore ());
 		Play.Move (Play.NextMove ());
 		Assert.False (Grid.CheckGameOver ());
 	}
