@@ -108,7 +108,7 @@ public class GameFlowManager : MonoBehaviour
 
 			// Uses <= 5 while SetQuest uses < 5, so a multiplier of exactly 5 restores from
 			// easyQuests even if the index was saved from harderQuests.
-			if ((int) _activeQuestMultiplier <= 5) {
+			if (_activeQuestMultiplier <= 5) {
 				//EASY QUEST
 
 				_activeQuest = easyQuests [ObscuredPrefs.GetInt ("activeQuestArrayIndex")];
@@ -210,7 +210,7 @@ public class GameFlowManager : MonoBehaviour
 			if (_gamesPlayedTarget == _gamesPlayedTotal) {
 				Debug.Log ("You reached your game play target so try serve an ad!");
 
-				float averageScore = (int)_gamesPlayedScore /(int)_gamesPlayedTarget;
+				float averageScore = _gamesPlayedScore / _gamesPlayedTarget;
 				Debug.Log ("Average score is " + averageScore);
 				if (averageScore > 10) {
 					UIManager.Instance.OpenPopup("EarnCoinsPopUpState");
@@ -222,7 +222,7 @@ public class GameFlowManager : MonoBehaviour
 			} 
 
 			// Offers the video regardless of score once 4 games have passed without one.
-			if ((int)_gamesPlayedTotal >= 4 && !TimedGift.Instance.CheckGiftUnlock()) {
+			if (_gamesPlayedTotal >= 4 && !TimedGift.Instance.CheckGiftUnlock()) {
 				UIManager.Instance.OpenPopup("EarnCoinsPopUpState");
 				UIManager.Instance.OpenPopup("CoinsUntilUnlockState");
 				ResetVideoChanceState();
@@ -247,13 +247,13 @@ public class GameFlowManager : MonoBehaviour
 
 
 		// Loans need a gift tier of at least 2 and some unowned character to lend.
-		if ( !CharacterOwnership.Instance.AllCharactersOwned() && (int)UserAssistant.LocalUser.giftUnlockTier >= 2){
+		if ( !CharacterOwnership.Instance.AllCharactersOwned() && UserAssistant.LocalUser.giftUnlockTier >= 2){
 			if (!_loanedActive) {
 				bool forceSpawn = false;
 				// First eligible time with under 100 coins forces a loan offer, and it is only
 				// recorded as shown when forced.
 				if (!PlayerPrefs.HasKey ("ShownLoanCharacter")) {
-					if ((int)UserAssistant.LocalUser.currency < 100) {
+					if (UserAssistant.LocalUser.currency < 100) {
 						forceSpawn = true;
 						PlayerPrefs.SetInt("ShownLoanCharacter", 1);
 					}
@@ -338,7 +338,7 @@ public class GameFlowManager : MonoBehaviour
 	{
 		_loanedCharacter = CharacterOwnership.Instance.ReturnRandomCharacter();
 		_loanUsedCount = 0;
-		_loanedCharacterObject = CharacterSelectControl.Instance.ReturnCharacterObjectById((int)_loanedCharacter);
+		_loanedCharacterObject = CharacterSelectControl.Instance.ReturnCharacterObjectById(_loanedCharacter);
 		_loanedBonus = PickBonusAmount();
 	}
 
@@ -393,7 +393,7 @@ public class GameFlowManager : MonoBehaviour
 		CharacterSelectControl.Instance.spawnRandomCharacter = _wasUsingRandom;
 		_wasUsingRandom = false;
 		if (change) {
-			CharacterSelectControl.Instance.ChangeGameCharacter((int)_characterBeforeLoan, false);
+			CharacterSelectControl.Instance.ChangeGameCharacter(_characterBeforeLoan, false);
 		}
 	}
 
@@ -404,7 +404,7 @@ public class GameFlowManager : MonoBehaviour
 
 	public void SpawnLoanedCharacter()
 	{
-		GameObject characterObj = CharacterSelectControl.Instance.ChangeGameCharacter ((int)_loanedCharacter, false);
+		GameObject characterObj = CharacterSelectControl.Instance.ChangeGameCharacter (_loanedCharacter, false);
 		characterObj.GetComponent<Character> ().ChangeCharacterMaterial (CharacterOwnership.Instance._unlockedMaterial);
 	}
 
