@@ -537,12 +537,11 @@ public class GameFlowManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Parameter is the pause state, so this runs on resume; an ad return is skipped once so it
-	/// does not raise the gift popup.
+	/// Runs on resume; an ad return is skipped once so it does not raise the gift popup.
 	/// </summary>
-	void OnApplicationPause(bool focus)
+	void OnApplicationPause(bool paused)
 	{
-		if (!focus) {
+		if (!paused) {
 			if (UIManager.Instance == null || TimedGift.Instance == null || !hasInitialisedLanding) {
 				return;
 			} else {
