@@ -326,8 +326,7 @@ public class GridLoader : MonoBehaviour
 							else if (!_gameOver)
 									tile.AnimateIn(i);
 
-							Vector2 mapVec = new Vector2(vec.x, vec.y);
-							currentGridTiles.Add(mapVec, objToSpawn.GetComponent<TilePos>());
+							currentGridTiles.Add(vec, tile);
 					}
 			}
 
@@ -424,9 +423,7 @@ public class GridLoader : MonoBehaviour
         bool startSolution = false;
         for (int i = 0; i < GridChunks[chunkId].solutionPath.Count; i++)
         {
-            Vector2 mapVec = new Vector2(GridChunks[chunkId].solutionPath[i].x, GridChunks[chunkId].solutionPath[i].y);
-            
-						TilePos curTile = GridChunks[chunkId].Tiles[mapVec];
+						TilePos curTile = GridChunks[chunkId].Tiles[GridChunks[chunkId].solutionPath[i]];
 
             if (curTile.TilePosition.y != GridChunks[chunkId].solutionPath[0].y)
             {
@@ -463,13 +460,10 @@ public class GridLoader : MonoBehaviour
             }
             if (curTile.isFirstSolutionTile)
             {
-                if (curTile.isFirstSolutionTile)
+                int lightningProb = Random.Range(0, 100);
+                if (lightningProb < _lightningProbability)
                 {
-                    int lightningProb = Random.Range(0, 100);
-                    if (lightningProb < _lightningProbability)
-                    {
-                        curTile.SpawnLightning();
-                    }
+                    curTile.SpawnLightning();
                 }
                 curTile.ChangeToPath(0);
             }
@@ -499,7 +493,7 @@ public class GridLoader : MonoBehaviour
         for (int i = 0; i < GridChunks[chunkId].gridLength; i++)
         {
             float runningTotal = 0.0f;
-            for (int j = 0; j < 5; j++)
+            for (int j = 0; j < gridX; j++)
             {
                 int y = i + yProg;
                 Vector2 newVec = new Vector2(j, y);
@@ -510,7 +504,7 @@ public class GridLoader : MonoBehaviour
                 }
             }
             yProg = GridChunks[chunkId].chunkStartY;
-            for (int j = 0; j < 5; j++)
+            for (int j = 0; j < gridX; j++)
             {
                 int y = i + yProg;
                 Vector2 newVec = new Vector2(j, y);
@@ -880,8 +874,8 @@ public class GridLoader : MonoBehaviour
         // Add lightning pattern
         for (int i = 0; i < GridChunks[_chunkProgression].solutionPath.Count; i++)
         {
-            TilePos points = GridChunks[_chunkProgression].Tiles[GridChunks[_chunkProgression].solutionPath[i]];
-            points.BounceLineFade();
+            TilePos pathTile = GridChunks[_chunkProgression].Tiles[GridChunks[_chunkProgression].solutionPath[i]];
+            pathTile.BounceLineFade();
         }
         StartCoroutine(AutoCompleteChunk());
     }
